@@ -1,10 +1,17 @@
 using System;
+using System.Configuration;
 using System.Threading;
 
 namespace Quasalia.Services.GsmModem
 {
     public class GsmModemSender
     {
+        public GsmModemSender()
+        {
+            // 短信猫的串口取自配置PortNumber,为空时自动选择
+            PortNumber = ConfigurationManager.AppSettings["PortNumber"];
+        }
+
         private string PortNumber
         {
             get;
