@@ -4,7 +4,6 @@ using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
 using Quasalia.Client;
-using Quasalia.Services.GsmModem;
 using Xunit;
 
 namespace Quasalia.Services.Tests
