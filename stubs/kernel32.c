@@ -4,7 +4,7 @@
  * Mono maps kernel32.dll to "__Internal", so load this library with LD_PRELOAD:
  *   gcc -shared -fPIC -o stubs/libkernel32.so stubs/kernel32.c
  *   LD_PRELOAD=$PWD/stubs/libkernel32.so mono Quasalia.Services.exe
- * DCB and COMMTIMEOUTS are laid out as CommPort declares them.
+ * DCB and COMMTIMEOUTS are laid out as in Windows.
  */
 #include <fcntl.h>
 #include <poll.h>
@@ -13,10 +13,8 @@
 #include <unistd.h>
 
 typedef struct {
-    int DCBlength, BaudRate, fBinary, fParity, fOutxCtsFlow, fOutxDsrFlow, fDtrControl,
-        fDsrSensitivity, fTXContinueOnXoff, fOutX, fInX, fErrorChar, fNull, fRtsControl,
-        fAbortOnError, fDummy2;
-    unsigned int flags;
+    unsigned int DCBlength, BaudRate;
+    unsigned int flags; /* the bit fields fBinary, fParity, ... */
     unsigned short wReserved, XonLim, XoffLim;
     unsigned char ByteSize, Parity, StopBits;
     char XonChar, XoffChar, ErrorChar, EofChar, EvtChar;
@@ -101,7 +99,7 @@ int GetCommState(int fd, DCB *dcb)
     default: dcb->ByteSize = 8; break;
     }
     dcb->Parity = !(tio.c_cflag & PARENB) ? 0 : (tio.c_cflag & PARODD) ? 1 : 2;
-    dcb->StopBits = (tio.c_cflag & CSTOPB) ? 2 : 0;
+    dcb->StopBits = !(tio.c_cflag & CSTOPB) ? 0 : dcb->ByteSize == 5 ? 1 : 2;
     return 1;
 }
 
@@ -119,12 +117,15 @@ int SetCommState(int fd, const DCB *dcb)
         }
     if (!found || dcb->ByteSize < 5 || dcb->ByteSize > 8 || dcb->Parity > 2 || dcb->StopBits > 2)
         return 0;
+    /* as Windows: 1.5 stop bits (StopBits 1) go only with 5 data bits, 2 stop bits not with 5 */
+    if ((dcb->StopBits == 1 && dcb->ByteSize != 5) || (dcb->StopBits == 2 && dcb->ByteSize == 5))
+        return 0;
     tio.c_cflag &= ~(CSIZE | PARENB | PARODD | CSTOPB);
     tio.c_cflag |= dcb->ByteSize == 5 ? CS5 : dcb->ByteSize == 6 ? CS6 : dcb->ByteSize == 7 ? CS7 : CS8;
     if (dcb->Parity)
         tio.c_cflag |= PARENB | (dcb->Parity == 1 ? PARODD : 0);
-    /* termios has no 1.5 stop bits (StopBits 1): it stays at one */
-    if (dcb->StopBits == 2)
+    /* a UART sends 1.5 stop bits for CSTOPB with 5 data bits */
+    if (dcb->StopBits)
         tio.c_cflag |= CSTOPB;
     return tcsetattr(fd, TCSANOW, &tio) == 0;
 }

@@ -1,9 +1,10 @@
 #!/usr/bin/env python3
 """Stand-in for a GSM modem in PDU mode, on a pseudo-terminal linked at PORT.
 
-Not a device: it answers the AT commands GsmModem sends (AT, AT+CSCA?, AT+CMGF=0, AT+CNMI,
-AT+CMGS, AT+CMGL=4, AT+CMGD) with OK or ERROR as a modem does, prints each PDU it is given to
-send, and keeps a SIM store filled from SIM_FILE (one SMS-DELIVER PDU a line).
+Not a device: at 9600 baud, 8 data bits, no parity and one stop bit it answers the AT commands
+GsmModem sends (AT, AT+CSCA?, AT+CMGF=0, AT+CNMI, AT+CMGS, AT+CMGL=4, AT+CMGD) with OK or ERROR
+as a modem does, prints each PDU it is given to send, and keeps a SIM store filled from SIM_FILE
+(one SMS-DELIVER PDU a line).
 
     python3 stubs/modem.py [PORT] [SIM_FILE]      (PORT defaults to /tmp/gsmmodem)
 """
@@ -11,6 +12,7 @@ import os
 import re
 import signal
 import sys
+import termios
 import tty
 
 CENTER = "+8613800270500"
@@ -43,6 +45,12 @@ def main():
     try:
         while True:
             buf += os.read(master, 4096)
+            # the modem makes nothing of what comes at other line settings than 9600 8N1
+            attrs = termios.tcgetattr(slave)
+            if attrs[2] & (termios.CSIZE | termios.PARENB | termios.CSTOPB) != termios.CS8 \
+                    or attrs[5] != termios.B9600:
+                buf = b""
+                continue
             while True:
                 if pending is not None:
                     if b"\x1a" not in buf:

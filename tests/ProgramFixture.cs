@@ -56,15 +56,16 @@ namespace Quasalia.Services.Tests
         }
 
         /// <summary>
-        /// 像Program.Main那样在自己的UI线程上运行MainForm
+        /// 像Program.Main那样在自己的UI线程上运行MainForm,delay为创建窗体到运行它的毫秒数
         /// </summary>
-        public static MainForm RunMainForm(out Thread ui)
+        public static MainForm RunMainForm(out Thread ui, int delay = 0)
         {
             MainForm form = null;
             ManualResetEvent shown = new ManualResetEvent(false);
             ui = new Thread(() =>
             {
                 form = new MainForm();
+                Thread.Sleep(delay);
                 form.Shown += (s, e) => shown.Set();
                 Application.Run(form);
             });

@@ -38,14 +38,16 @@ namespace Quasalia.Services.Tests
                 + "0891683108200705F0040D91683119325476F8000821203141251023044F60597D\r\n"
                 + "0891683108200705F00405A10180F600002120314125102305E8329BFD06\r\n"
                 + "+CMGL: 7,0,,19\r\n"
-                + "0891683108200705F00405A10180F600002120314125102307E8329BFD4697D9\r\n"
+                + "0891683108200705F00405A10180F600002120314125102308E8329BFD4697D9\r\n"
+                + "+CMGL: 8,0,,19\r\n"
+                + "0891683108200705F00405A10180F600002120314125102307E8329BFD469701\r\n"
                 + "\r\n+CMGL: 9,0,,19\r\n"
                 + "0891683108200705F00405A10180F600002120314125102307E8329BFD4697D9";
 
             var list = ReceivedSM.ParseList(listing);
 
             // 不跟在+CMGL之后的行和最后一行不解析
-            Assert.Equal(2, list.Count);
+            Assert.Equal(3, list.Count);
             ReceivedSM ucs2 = list[0];
             Assert.Equal(3, ucs2.Place);
             Assert.Equal("13800270500", ucs2.CenterNumber);
@@ -60,6 +62,8 @@ namespace Quasalia.Services.Tests
             Assert.False(bit7.ChineseEncoding);
             // 7个字节中带出第8个字符
             Assert.Equal("hellohel", bit7.Content);
+            // 7个字符时最后一个字节只剩填充位,按用户数据长度不多出字符
+            Assert.Equal("hellohe", list[2].Content);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Net;
 using System.ServiceModel;
 using System.Threading;
@@ -56,8 +57,26 @@ namespace Quasalia.Services.Tests
         }
 
         [Fact]
+        public void HostThatCannotOpenShowsFailureInTheTray()
+        {
+            // 端口已被占用,窗口句柄在2秒后才创建
+            Thread ui;
+            MainForm form = ProgramFixture.RunMainForm(out ui, 2000);
+            for (int i = 0; i < 100 && ProgramFixture.TrayText(form) == "短信猫服务"; i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal("短信猫服务启动失败", ProgramFixture.TrayText(form));
+
+            form.Invoke(new Action(form.Close));
+            Assert.True(ui.Join(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
         public void SendReachesTheModemAsPdu()
         {
+            // 串口被别的程序设成了4800波特,2位停止位
+            Process.Start("stty", "-F " + program.Port + " 4800 cstopb").WaitForExit();
             ProgramFixture.Send("13800138000", "你好");
 
             string pdu;
@@ -74,6 +93,11 @@ namespace Quasalia.Services.Tests
 
             var parts = GsmModem.GsmModem.SplitMessageContent(new string('a', 65) + "bcdefg");
             Assert.Equal(new[] { "(1/2)" + new string('a', 65), "(2/2)bcdefg" }, parts);
+
+            // 10条时加上序号(n/10)每条也不超过70个字符
+            parts = GsmModem.GsmModem.SplitMessageContent(new string('a', 630));
+            Assert.Equal(10, parts.Count);
+            Assert.All(parts, p => Assert.True(p.Length <= 70));
 
             Exception ex = Assert.Throws<Exception>(() => GsmModem.GsmModem.SplitMessageContent(new string('a', 651)));
             Assert.Equal("不支持拆分短信为10条以上", ex.Message);

@@ -22,18 +22,26 @@ namespace Quasalia.Services
             // host.
             if (settings["OnlyClient"] != "true")
             {
-                // The host opens on its own thread rather than the UI thread.
+                // The host opens on its own thread rather than the UI thread, once the form is
+                // loaded and has the window handle that Invoke needs.
                 hostThread = new Thread(new ThreadStart(StartHostThread));
-                hostThread.Start();
+                this.Load += (sender, e) => hostThread.Start();
             }
         }
 
         private void StartHostThread()
         {
             host = new ServiceHost(typeof(GsmModemService));
-            // Taken from the first configured base address; having none configured throws here.
-            Url = host.BaseAddresses[0].ToString();
-            host.Open();
+            try
+            {
+                // Taken from the first configured base address.
+                Url = host.BaseAddresses[0].ToString();
+                host.Open();
+            }
+            catch (Exception)
+            {
+                // 没有配置基地址或端口已被占用时服务启动失败
+            }
             if (host.State == CommunicationState.Opened)
                 this.Invoke(new SetStrHandler((str) =>
                     notifyIcon1.Text = str), "短信猫服务已启动");

@@ -20,7 +20,9 @@ namespace Quasalia.Services
             MainForm.Url = this.textBoxAddress.Text;
             if (string.IsNullOrEmpty(MainForm.Url))
             {
-                throw new Exception("未能得到发送地址");
+                MessageBox.Show("未能得到发送地址");
+                this.button1.Enabled = true;
+                return;
             }
             // 使用WSHttpBinding绑定
             WSHttpBinding b = new WSHttpBinding(SecurityMode.None);
@@ -35,6 +37,8 @@ namespace Quasalia.Services
                 }
                 catch (Exception ex)
                 {
+                    // 出错的通道在using结束关闭时会再抛出异常,先中止它
+                    c.Abort();
                     MessageBox.Show("短信发送失败\r\n"+ex.Message);
                     this.Close();
                 }

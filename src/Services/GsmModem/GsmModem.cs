@@ -112,7 +112,7 @@ namespace Quasalia.Services.GsmModem
             ss_port.BaudRate = this.BaudRate;	// Port BaudRate
             ss_port.ByteSize = 8;				// Port ByteSize 
             ss_port.Parity = 0;                 // Port Parity 
-            ss_port.StopBits = 1;               // Port StopBits 
+            ss_port.StopBits = 0;               // Port StopBits (0 = 1 stop bit)
             ss_port.ReadTimeout = 5000;         // Read timeout 
 
             try
@@ -266,7 +266,8 @@ namespace Quasalia.Services.GsmModem
                 return retval;
             }
             int textlen = content.Length;
-            int max = 65;
+            // 分10条时序号(n/10)占6到7个字符,每条只能放63个字符
+            int max = textlen > 65 * 9 ? 63 : 65;
             int partcount = textlen / max;
             if (partcount * max < textlen) partcount++;
             if (partcount > 10)
@@ -429,7 +430,7 @@ namespace Quasalia.Services.GsmModem
             ss_port.Write(Encoding.ASCII.GetBytes("AT+CSCA?\r"));
             // 返回格式如:+CSCA?0013802791500OK
             string response = GetResponse();
-            if (response.Length > 0)
+            if (response.IndexOf("\"+") >= 0)
             {
                 CenterNumber = response.Substring(response.IndexOf("\"+") + 2, 13);
                 return;
@@ -509,21 +510,7 @@ namespace Quasalia.Services.GsmModem
             {
                 public int DCBlength;           /* sizeof(DCB)					*/
                 public int BaudRate;            /* Baudrate at which running	*/
-                public int fBinary;             /* Binary Mode (skip EOF check)	*/
-                public int fParity;             /* Enable parity checking		*/
-                public int fOutxCtsFlow;        /* CTS handshaking on output	*/
-                public int fOutxDsrFlow;        /* DSR handshaking on output	*/
-                public int fDtrControl;         /* DTR Flow control				*/
-                public int fDsrSensitivity;     /* DSR Sensitivity				*/
-                public int fTXContinueOnXoff;   /* Continue TX when Xoff sent	*/
-                public int fOutX;               /* Enable output X-ON/X-OFF		*/
-                public int fInX;                /* Enable input X-ON/X-OFF		*/
-                public int fErrorChar;          /* Enable Err Replacement		*/
-                public int fNull;               /* Enable Null stripping		*/
-                public int fRtsControl;         /* Rts Flow control				*/
-                public int fAbortOnError;       /* Abort all reads and writes on Error */
-                public int fDummy2;             /* Reserved						*/
-                public uint flags;
+                public uint flags;              /* Bit fields: fBinary (bit 0), fParity (bit 1), ... */
                 public ushort wReserved;        /* Not currently used			*/
                 public ushort XonLim;           /* Transmit X-ON threshold		*/
                 public ushort XoffLim;          /* Transmit X-OFF threshold		*/
@@ -678,6 +665,7 @@ namespace Quasalia.Services.GsmModem
                 if (!SetCommState(hComm, ref dcbCommPort))
                 {
                     // Port can't be opened
+                    Close();
                     throw (new ApplicationException("非法操作，不能打开串口！"));
                 }
 
@@ -785,7 +773,7 @@ namespace Quasalia.Services.GsmModem
             {
                 Encoding ucs2 = Encoding.BigEndianUnicode;
 
-                string content = null;
+                string content = string.Empty;
                 byte[] b = ucs2.GetBytes(srvContent);
                 for (int i = 0; i < b.Length; i++)
                 {

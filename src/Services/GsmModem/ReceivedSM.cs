@@ -207,13 +207,15 @@ namespace Quasalia.Services.GsmModem
             // Non-digit or out-of-range fields throw here.
             Time = new DateTime(year, month, day, hour, minute, second);
 
-            // Twelve chars cover year to second. The next two steps skip the time-zone octet and
-            // the user-data length, so the text runs to the end of the PDU.
+            // Twelve chars cover year to second. The next step skips the time-zone octet; the
+            // user-data length then counts the 7-bit text's characters, and the text runs to the
+            // end of the PDU.
             current += 12;
 
-            // 获取短信长度
             current += 2;
 
+            // 获取短信长度
+            int length = Convert.ToInt32(message.Substring(current, 2), 16);
             current += 2;
 
 
@@ -221,7 +223,7 @@ namespace Quasalia.Services.GsmModem
             if (ChineseEncoding)
                 Content = DecodingChinese(message.Substring(current));
             else
-                Content = DecodingBit7(message.Substring(current));
+                Content = DecodingBit7(message.Substring(current)).Substring(0, length);
         }
         #endregion
         public DateTime Time { get; set; }
