@@ -598,7 +598,7 @@ namespace Quasalia.Services.GsmModem
             [System.Runtime.InteropServices.DllImport("kernel32.dll")]
             private static extern UInt32 GetLastError();
 
-            private int hComm = -1;
+            private int hComm = INVALID_HANDLE_VALUE;
 
             /// <summary>
             /// 打开串口
@@ -677,7 +677,7 @@ namespace Quasalia.Services.GsmModem
             /// </summary>
             public void Close()
             {
-                if (hComm != -1)
+                if (hComm != INVALID_HANDLE_VALUE)
                 {
                     CloseHandle(hComm);
                 }
@@ -690,7 +690,7 @@ namespace Quasalia.Services.GsmModem
                 byte[] bBytes = new byte[NumBytes];
                 int BytesRead = 0;
 
-                if (hComm != -1)
+                if (hComm != INVALID_HANDLE_VALUE)
                 {
                     // Read Data from the Comm Port
                     ReadFile(hComm, bBytes, NumBytes, ref BytesRead, ref overlappedCommPort);
@@ -712,7 +712,7 @@ namespace Quasalia.Services.GsmModem
                 OVERLAPPED overlappedCommPort = new OVERLAPPED();
                 int BytesWritten = 0;
 
-                if (hComm != -1)
+                if (hComm != INVALID_HANDLE_VALUE)
                 {
                     // Write Data to the Serial Port
                     WriteFile(hComm, WriteBytes, WriteBytes.Length, ref BytesWritten, ref overlappedCommPort);
