@@ -110,8 +110,8 @@ namespace Quasalia.Services.GsmModem
             {
                 byte b = byte.Parse(s.Substring(i, 2), System.Globalization.NumberStyles.AllowHexSpecifier);
 
-                decoded.Append(((byte)((b << j) | lastbits) & 0x7F).ToString("X2"));
-                lastbits = (byte)(b >> (7 - j));
+                decoded.Append((((b << j) | lastbits) & 0x7F).ToString("X2"));
+                lastbits = b >> (7 - j);
                 j++;
                 // After seven octets the carried bits form a whole eighth septet, which is emitted
                 // before the carry is reset.
