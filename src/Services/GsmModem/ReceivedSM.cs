@@ -23,13 +23,13 @@ namespace Quasalia.Services.GsmModem
             List<ReceivedSM> ret = new List<ReceivedSM>();
 
             // Empty entries are dropped, so blank lines never count as a header or a PDU.
-            var sms = results.Split(new string[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
+            var lines = results.Split(new string[] {"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
 
             string lastLine = string.Empty;
-            int len = sms.Length;
+            int len = lines.Length;
             for (int i = 0; i < len; i++)
             {
-                string line = sms[i];
+                string line = lines[i];
                 // A line is parsed only when it follows a +CMGL header, and the final line is
                 // never treated as a PDU.
                 if (i < len - 1 && lastLine.StartsWith("+CMGL"))
